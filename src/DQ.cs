@@ -2,6 +2,7 @@ namespace Subassembly
 {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.CodeDom.Compiler;
     using Microsoft.CSharp;
@@ -42,12 +43,6 @@ namespace Subassembly
             {
                 recompile = true;
             }
-        }
-        else
-        {
-            // When the helper DLL exists but the template is missing, the existing DLL is never
-            // loaded, so every field stays null and each forwarding method will throw.
-            return;
         }
         if(recompile)
         {
@@ -107,7 +102,7 @@ namespace Subassembly
                 results = codeProvider.CompileAssemblyFromSource(parameters, sourceCodes);
                 if(results.Errors.HasErrors)
                 {
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>()));
                 }
             }
         }

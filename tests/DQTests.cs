@@ -60,10 +60,20 @@ namespace Subassembly
         }
 
         [Fact]
+        public void BuiltProxyIsLoadedWithoutTheTemplate()
+        {
+            Run("Draw");
+            File.Delete(Template);
+            Assert.Equal("DQ.Draw" + Tail + "\nDQ.GetLogicalNames" + Tail + "\n", Run("Draw GetLogicalNames"));
+        }
+
+        [Fact]
         public void TemplateThatDoesNotCompileFailsAndLeavesNoProxy()
         {
             File.WriteAllText(Template, "not C#");
-            Assert.Contains("Failed to compile assembly from source!", Run("Draw", 1));
+            string output = Run("Draw", 1);
+            Assert.Contains("Failed to compile assembly from source!", output);
+            Assert.Contains("error CS", output);
             Assert.False(File.Exists(Dll));
         }
     }
