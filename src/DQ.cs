@@ -71,8 +71,8 @@ namespace Subassembly
         InitializeMethods(dllFile);
         }
         /// <summary>
-        /// Any load, type lookup or construction failure is swallowed, leaving the method fields
-        /// and proxy null or partly set.
+        /// Any load, type lookup or construction failure is thrown on with its cause, so the type
+        /// initializer fails rather than leaving the method fields and proxy null or partly set.
         /// </summary>
         private static void InitializeMethods(string dllFile)
         {
@@ -87,8 +87,9 @@ namespace Subassembly
                 _GetOutputParametersMethod = proxyType.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(proxyType);
             }
-            catch(Exception)
+            catch(Exception e)
             {
+                throw new ApplicationException("Failed to load the proxy from " + dllFile + "!", e);
             }
         }
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
@@ -108,7 +109,7 @@ namespace Subassembly
         }
 
         /// <summary>
-        /// Throws if initialization failed, because the method field is still null.
+        /// Not reached if initialization failed, because the type initializer has thrown.
         /// </summary>
         public void Draw()
         {
