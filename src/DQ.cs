@@ -20,55 +20,55 @@ namespace Subassembly
         static DQ()
         {
             _subassemblyProxy = null;
-                    _DrawMethod = null;
-        _GetLogicalNamesMethod = null;
-        _GetInputParametersMethod = null;
-        _GetOutputParametersMethod = null;
-        string thisAssemblyFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        string dllFile = Path.Combine(thisAssemblyFile, "028f092bcfed472a9fdeaf7ce197a41c_Proxy.dll");
-        string exeAssemblyPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-        string templateFile = Path.Combine(exeAssemblyPath, @"ProxyDllTemplate.tpl");
-        bool recompile = false;
-        // Recompile when the DLL is absent, or when the template was written after the DLL, e.g.
-        // template at 10:05 and DLL at 10:00.
-        if(!File.Exists(dllFile))
-        {
-            recompile = true;
-        }
-        else if(File.Exists(templateFile))
-        {
-            DateTime dllDate = File.GetLastWriteTime(dllFile);
-            DateTime templateDate = File.GetLastWriteTime(templateFile);
-            if(dllDate < templateDate)
+            _DrawMethod = null;
+            _GetLogicalNamesMethod = null;
+            _GetInputParametersMethod = null;
+            _GetOutputParametersMethod = null;
+            string thisAssemblyFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string dllFile = Path.Combine(thisAssemblyFile, "028f092bcfed472a9fdeaf7ce197a41c_Proxy.dll");
+            string exeAssemblyPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string templateFile = Path.Combine(exeAssemblyPath, @"ProxyDllTemplate.tpl");
+            bool recompile = false;
+            // Recompile when the DLL is absent, or when the template was written after the DLL, e.g.
+            // template at 10:05 and DLL at 10:00.
+            if(!File.Exists(dllFile))
             {
                 recompile = true;
             }
-        }
-        if(recompile)
-        {
-            // Reached without the template when the DLL is missing, in which case this read
-            // throws.
-            string templateText = File.ReadAllText(templateFile);
-            string sourceCodes = templateText.Replace("%SubassemblyClassName_Proxy%", "DQ");
-            sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "028f092bcfed472a9fdeaf7ce197a41c");
-            sourceCodes = sourceCodes.Replace("%Version_Proxy%", "12.0.842.0");
-            string winforms_assembly = @"System.Windows.Forms.dll";
-            string csharp_assembly = @"Microsoft.CSharp.dll";
-            string system_assembly = @"System.dll";
-            string[] assembliesReferenced = {
-                winforms_assembly,
-                csharp_assembly,
-                system_assembly
-            };
-            // The old DLL is deleted before compiling so a failed compile leaves no stale helper
-            // behind; CompileCodes then throws out of the static constructor.
-            if(File.Exists(dllFile))
+            else if(File.Exists(templateFile))
             {
-                File.Delete(dllFile);
+                DateTime dllDate = File.GetLastWriteTime(dllFile);
+                DateTime templateDate = File.GetLastWriteTime(templateFile);
+                if(dllDate < templateDate)
+                {
+                    recompile = true;
+                }
             }
-            CompileCodes(sourceCodes, assembliesReferenced, dllFile);
-        }
-        InitializeMethods(dllFile);
+            if(recompile)
+            {
+                // Reached without the template when the DLL is missing, in which case this read
+                // throws.
+                string templateText = File.ReadAllText(templateFile);
+                string sourceCodes = templateText.Replace("%SubassemblyClassName_Proxy%", "DQ");
+                sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "028f092bcfed472a9fdeaf7ce197a41c");
+                sourceCodes = sourceCodes.Replace("%Version_Proxy%", "12.0.842.0");
+                string winforms_assembly = @"System.Windows.Forms.dll";
+                string csharp_assembly = @"Microsoft.CSharp.dll";
+                string system_assembly = @"System.dll";
+                string[] assembliesReferenced = {
+                    winforms_assembly,
+                    csharp_assembly,
+                    system_assembly
+                };
+                // The old DLL is deleted before compiling so a failed compile leaves no stale helper
+                // behind; CompileCodes then throws out of the static constructor.
+                if(File.Exists(dllFile))
+                {
+                    File.Delete(dllFile);
+                }
+                CompileCodes(sourceCodes, assembliesReferenced, dllFile);
+            }
+            InitializeMethods(dllFile);
         }
         /// <summary>
         /// Any load, type lookup or construction failure is thrown on with its cause, so the type
@@ -93,7 +93,7 @@ namespace Subassembly
             }
         }
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
-            {
+        {
             // The third argument asks for debug information in the output.
             CompilerParameters parameters = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
             parameters.GenerateExecutable = false;
