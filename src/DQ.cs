@@ -24,9 +24,9 @@ namespace Subassembly
             _GetLogicalNamesMethod = null;
             _GetInputParametersMethod = null;
             _GetOutputParametersMethod = null;
-            string thisAssemblyFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string dllFile = Path.Combine(thisAssemblyFile, "028f092bcfed472a9fdeaf7ce197a41c_Proxy.dll");
-            string exeAssemblyPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string thisAssemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string dllFile = Path.Combine(thisAssemblyFolder, "028f092bcfed472a9fdeaf7ce197a41c_Proxy.dll");
+            string exeAssemblyPath = Path.GetDirectoryName(Application.ExecutablePath);
             string templateFile = Path.Combine(exeAssemblyPath, @"ProxyDllTemplate.tpl");
             bool recompile = false;
             // Recompile when the DLL is absent, or when the template was written after the DLL, e.g.
